@@ -5,15 +5,10 @@ using System.Text;
 
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
-using Teigha.GraphicsSystem;
 using Teigha.Runtime;
 
 using Bricscad.EditorInput;
-using Bricscad.PlottingServices;
-using Bricscad.Windows;
 using Bricscad.ApplicationServices;
-
-using Ixvidex.Common;
 
 namespace CP_DIM
 {
@@ -783,6 +778,17 @@ namespace CP_DIM
 				}
 			}
 			return ret;
+		}
+		/// <summary>
+		/// The entity's line type name; ByLayer gives the line type of its layer.
+		/// </summary>
+		private string getLineType(Entity ent)
+		{
+			if (string.Compare(ent.Linetype, "ByLayer", true) != 0)
+				return ent.Linetype;
+			LayerTableRecord layer = ent.LayerId.GetObject(OpenMode.ForRead) as LayerTableRecord;
+			LinetypeTableRecord lineType = layer.LinetypeObjectId.GetObject(OpenMode.ForRead) as LinetypeTableRecord;
+			return lineType.Name;
 		}
 		private void getLine(Line line, List<_lineSeg2dEx> lstSegs)
 		{
