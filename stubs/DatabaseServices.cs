@@ -257,14 +257,15 @@ namespace Teigha.DatabaseServices
 	/// </summary>
 	public abstract class Dimension : Entity
 	{
-		private Point3d? textPosition;
+		private Vector2d textOffset;
 		private double textHeight = 2.5;
 		internal override string DxfName => "DIMENSION";
 		public int Dimtmove { get; set; }
+		/// <summary>Kept as an offset from the default place, so the text moves with the dimension line.</summary>
 		public Point3d TextPosition
 		{
-			get => textPosition ?? P3(DefaultTextPosition);
-			set => textPosition = value;
+			get => P3(DefaultTextPosition + textOffset);
+			set => textOffset = P2(value) - DefaultTextPosition;
 		}
 		public void SetDatabaseDefaults(Database db)
 		{
