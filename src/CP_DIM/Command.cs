@@ -345,7 +345,7 @@ namespace CP_DIM
 				double my = getMainCoord(), y1 = next.getMainCoord();
 				int r = (dir == _moveDir.right || dir == _moveDir.top ? 1 : -1);
 				double c = y1 - my, d = r * dis;
-				if (r == 1 && c >= d || r == -1 && c < d)
+				if (r == 1 && c >= d || r == -1 && c <= d)
 					return false;
 				next.move += r * dis;
 				moveNext(ref next, dis);
