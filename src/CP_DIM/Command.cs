@@ -2094,7 +2094,7 @@ namespace CP_DIM
 			m_bCreatedDimLayer = createLayer(db, LAYER_DIM, 4);
 			ObjectIdCollection idsSegs = getAllLines(db);
 			Tuple<List<List<_lineSeg2d>>, Dictionary<int, _areaDir>> _lst = linesRegions(db, idsSegs);
-			List<List<_lineSeg2d>> _lst1 = _lst.Item1.Select(lstLines => jointLines(lstLines,isOtherSeg ,overlapSegs)).Select(lstLines => jointLines(lstLines, isNotCenterSeg, overlapSegs)).ToList();
+			List<List<_lineSeg2d>> _lst1 = _lst.Item1.Select(lstLines => jointLines(lstLines,isOtherSeg ,overlapSegs)).Select(lstLines => jointLines(lstLines, isNotCenterSeg, overlapCenterSegs)).ToList();
 			int counter = 0;
 			using (Transaction tr = db.TransactionManager.StartTransaction())
 			 {
@@ -2179,7 +2179,7 @@ namespace CP_DIM
 			m_bCreatedDimLayer = createLayer(db, LAYER_DIM, 4);
 			ObjectIdCollection idsSegs = getAllLines(db);
 			Tuple<List<List<_lineSeg2d>>, Dictionary<int, _areaDir>> _lst = linesRegions(db, idsSegs);
-			List<List<_lineSeg2d>> _lst1 = _lst.Item1.Select(lstLines => jointLines(lstLines, isOtherSeg, overlapSegs)).Select(lstLines => jointLines(lstLines, isNotCenterSeg, overlapSegs)).ToList();
+			List<List<_lineSeg2d>> _lst1 = _lst.Item1.Select(lstLines => jointLines(lstLines, isOtherSeg, overlapSegs)).Select(lstLines => jointLines(lstLines, isNotCenterSeg, overlapCenterSegs)).ToList();
 			int counter = 0;
 			using (Transaction tr = db.TransactionManager.StartTransaction())
 			{
