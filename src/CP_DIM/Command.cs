@@ -515,6 +515,7 @@ namespace CP_DIM
 			} while (cnt != boxes.Count);
 			List<List<_lineSeg2dEx>> ip = boxes.Select(tp => tp.Item2.Select(idx => lstSegs[idx]).ToList()).ToList();
 			List<List<_lineSeg2d>> retLst = new List<List<_lineSeg2d>>();
+			List<Extents2d> retBoxes = new List<Extents2d>();
 			Point2d pt;
 			for (int m = 0; m < ip.Count; m++)
 			{
@@ -549,12 +550,14 @@ namespace CP_DIM
 				}
 				// Parts made only of arcs are dropped.
 				if (pts_L.Count > 0)
+				{
 					retLst.Add(pts_L.Select(it => it.segEx).ToList());
+					retBoxes.Add(boxes[m].Item1);
+				}
 			}
 
-			// Keys of areaTypes are box indices, so they line up with retLst only while each box
-			// keeps at least one line.
-			Dictionary<int, _areaDir> areaTypes = fullAreaZu(boxes.Select(tp => { return tp.Item1; }).ToList());
+			// Keys of areaTypes are indices into retLst, the boxes of the parts kept.
+			Dictionary<int, _areaDir> areaTypes = fullAreaZu(retBoxes);
 			return Tuple.Create(retLst, areaTypes);
 		}
 
