@@ -18,7 +18,10 @@ namespace CP_DIM.Tests
 			ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
 			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ExampleHost.dll"));
 			drawings.ToList().ForEach(start.ArgumentList.Add);
-			start.Environment["CP_DIM_ENV_DIR"] = environmentFolder;
+			if (environmentFolder == null)
+				start.Environment.Remove("CP_DIM_ENV_DIR");
+			else
+				start.Environment["CP_DIM_ENV_DIR"] = environmentFolder;
 			using (Process host = Process.Start(start))
 			{
 				host.StandardInput.Write(typed);
@@ -38,11 +41,20 @@ namespace CP_DIM.Tests
 			return path;
 		}
 
+		/// <summary>A drawing of a straight bar 300 long and 50 wide, its ends on x = 0 and 300, with the lines given.</summary>
+		public static string[] Bar(params string[] lines) =>
+			new[] { "LAYER CENTER 1 CENTER", "LINE 0 0 0 300 0", "LINE 0 300 0 300 50", "LINE 0 300 50 0 50", "LINE 0 0 50 0 0" }.Concat(lines).ToArray();
+
+		/// <summary>Runs DENKI_CP3D_DIM on the drawing and saves it; returns what the host printed.</summary>
+		public static string Dimension(string path) => Run("DENKI_CP3D_DIM\nQSAVE\n", path);
+
 		/// <summary>The fields of each line of that kind in a saved drawing.</summary>
 		public static List<string[]> Read(string path, string kind) => File.ReadLines(path)
 			.Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(f => f.Length > 0 && f[0] == kind).ToList();
 
-		/// <summary>The measured values of the rotated dimensions in a saved drawing, sorted.</summary>
-		public static string[] Rotated(string path) => Read(path, "DIMROTATED").Select(f => f[11]).OrderBy(v => v).ToArray();
+		/// <summary>The measured value of each rotated dimension in a saved drawing, with the coordinate
+		/// of its dimension line across the bar (y for a horizontal one), sorted.</summary>
+		public static string[] Rotated(string path) => Read(path, "DIMROTATED")
+			.Select(f => f[11] + (f[8] == "0" ? "@" + f[7] : "@x" + f[6])).OrderBy(v => v, StringComparer.Ordinal).ToArray();
 	}
 }
