@@ -141,9 +141,9 @@ namespace Teigha.DatabaseServices
 			EndAngle = endAngle;
 		}
 		public Point3d Center { get; }
-		public double Radius { get; }
-		public double StartAngle { get; }
-		public double EndAngle { get; }
+		internal double Radius { get; }
+		internal double StartAngle { get; }
+		internal double EndAngle { get; }
 		public double TotalAngle
 		{
 			get
@@ -165,7 +165,7 @@ namespace Teigha.DatabaseServices
 			Radius = radius;
 		}
 		public Point3d Center { get; }
-		public double Radius { get; }
+		internal double Radius { get; }
 	}
 
 	/// <summary>A lightweight polyline: vertices with the bulge (tan of a quarter of the included angle) of the segment that follows.</summary>
@@ -203,12 +203,10 @@ namespace Teigha.DatabaseServices
 	public class MText : Entity
 	{
 		private readonly Extents3d box;
-		internal MText(Extents3d box, string contents)
+		internal MText(Extents3d box)
 		{
 			this.box = box;
-			Contents = contents;
 		}
-		internal string Contents { get; }
 		public override Extents3d GeometricExtents => box;
 	}
 
@@ -245,7 +243,7 @@ namespace Teigha.DatabaseServices
 			{
 				double end = Landing.X + Dogleg.X, width = Text.Length * TextHeight;
 				double minX = Dogleg.X < 0 ? end - width : end;
-				return new MText(Box(new[] { new Point2d(minX, Landing.Y), new Point2d(minX + width, Landing.Y + TextHeight) }), Text);
+				return new MText(Box(new[] { new Point2d(minX, Landing.Y), new Point2d(minX + width, Landing.Y + TextHeight) }));
 			}
 		}
 	}
@@ -281,7 +279,7 @@ namespace Teigha.DatabaseServices
 			Point2d c = P2(TextPosition);
 			double w = Measurement.Length * textHeight / 2, h = textHeight / 2, cos = Math.Abs(Math.Cos(TextAngle)), sin = Math.Abs(Math.Sin(TextAngle));
 			Vector2d half = new Vector2d(cos * w + sin * h, sin * w + cos * h);
-			yield return new MText(Box(new[] { c - half, c + half }), Measurement);
+			yield return new MText(Box(new[] { c - half, c + half }));
 			foreach ((Point2d p1, Point2d p2) in Lines)
 				yield return new Line(P3(p1), P3(p2));
 		}

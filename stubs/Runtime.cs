@@ -35,6 +35,6 @@ namespace Teigha.Colors
 	public class Color
 	{
 		public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex) => new Color { ColorIndex = colorIndex };
-		public short ColorIndex { get; private set; }
+		internal short ColorIndex { get; private set; }
 	}
 }
