@@ -12,8 +12,8 @@ namespace Teigha.Geometry
 			EqualVector = equalVector;
 			EqualPoint = equalPoint;
 		}
-		public double EqualVector { get; }
-		public double EqualPoint { get; }
+		internal double EqualVector { get; }
+		internal double EqualPoint { get; }
 	}
 
 	public struct Vector2d
@@ -74,8 +74,8 @@ namespace Teigha.Geometry
 			Z = z;
 		}
 		public double X { get; }
-		public double Y { get; }
-		public double Z { get; }
+		internal double Y { get; }
+		internal double Z { get; }
 		internal double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 		public Vector3d MultiplyBy(double d) => new Vector3d(X * d, Y * d, Z * d);
 	}
