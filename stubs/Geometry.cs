@@ -135,14 +135,19 @@ namespace Teigha.Geometry
 			double t = len2 == 0 ? 0 : Math.Clamp((pt - StartPoint).DotProduct(d) / len2, 0, 1);
 			return pt.GetDistanceTo(StartPoint + d * t);
 		}
+		public bool IsParallelTo(LinearEntity2d other, Tolerance tol)
+		{
+			Vector2d d1 = Direction, d2 = other.Direction;
+			return Math.Abs(d1.X * d2.Y - d1.Y * d2.X) <= tol.EqualVector * d1.Length * d2.Length;
+		}
 		public Point2d[] IntersectWith(LinearEntity2d other) => IntersectWith(other, Tolerance.Global);
 		/// <summary>The point where the two segments cross or touch; none for parallel segments.</summary>
 		public Point2d[] IntersectWith(LinearEntity2d other, Tolerance tol)
 		{
+			if (IsParallelTo(other, tol))
+				return new Point2d[0];
 			Vector2d d1 = Direction, d2 = other.Direction;
 			double cross = d1.X * d2.Y - d1.Y * d2.X;
-			if (Math.Abs(cross) <= tol.EqualVector * d1.Length * d2.Length)
-				return new Point2d[0];
 			Vector2d w = other.StartPoint - StartPoint;
 			Point2d pt = StartPoint + d1 * ((w.X * d2.Y - w.Y * d2.X) / cross);
 			return DistanceTo(pt) <= tol.EqualPoint && other.DistanceTo(pt) <= tol.EqualPoint ? new[] { pt } : new Point2d[0];
@@ -159,10 +164,5 @@ namespace Teigha.Geometry
 		public bool IsOn(Point2d pt) => IsOn(pt, Tolerance.Global);
 		public bool IsOn(Point2d pt, Tolerance tol) => DistanceTo(pt) <= tol.EqualPoint;
 		public double GetDistanceTo(Point2d pt) => DistanceTo(pt);
-		public bool IsParallelTo(LinearEntity2d other, Tolerance tol)
-		{
-			Vector2d d1 = Direction, d2 = other.Direction;
-			return Math.Abs(d1.X * d2.Y - d1.Y * d2.X) <= tol.EqualVector * d1.Length * d2.Length;
-		}
 	}
 }
