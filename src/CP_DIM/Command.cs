@@ -1434,9 +1434,9 @@ namespace CP_DIM
 				getDimsPotential(lstSegs, coordSave[1], coordSave.Last(), lstPts, lstDimsPotential, dimX, nScale * DIM_DIS);
 			if (lstDimsPotential.Count == 0 && equal_Dis(coordSave[coordSave.Count() - 2] + T_SIZE, coordSave.Last()))
 				getDimsPotential(lstSegs, coordSave[coordSave.Count() - 2], coordSave.Last(), lstPts, lstDimsPotential, dimX, nScale * DIM_DIS);
+			lstDimsPotential = lstDimsPotential.Where(tp => (forceDir == _dimDir.forceMax) ? (dimX ? !tp.Item1.bYMin : !tp.Item1.bXMin) : (forceDir == _dimDir.forceMin ? (dimX ? tp.Item1.bYMin : tp.Item1.bXMin) : true)).ToList();
 			if (lstDimsPotential.Count == 0)
 				return false;
-			lstDimsPotential = lstDimsPotential.Where(tp => (forceDir == _dimDir.forceMax) ? (dimX ? !tp.Item1.bYMin : !tp.Item1.bXMin) : (forceDir == _dimDir.forceMin ? (dimX ? tp.Item1.bYMin : tp.Item1.bXMin) : true)).ToList();
 			lstDimsPotential.Sort((x, y) => { return dimLength(x, dimX).CompareTo(dimLength(y, dimX)); });
 			// Pairs using more of the pin points come first. The sort by length before it makes
 			// the shortest of those win, since OrderByDescending keeps ties in order.

@@ -104,6 +104,14 @@ namespace CP_DIM.Tests
 				"LINE 0 0 100 300 100", "LINE 0 300 100 300 150", "LINE 0 300 150 0 150", "LINE 0 0 150 0 100"));
 			Assert.Contains("3件の銅帯に寸法を記入しました。", Host.Dimension(path));
 			Assert.Equal(new[] { "300@-17.5", "300@-17.5", "300@167.5" }, Host.Rotated(path));
+			// A top view bent back over its lower end, which starts the walk: no overall dimension
+			// fits above that end, so it gets none, and the later steps still go right and above.
+			path = Host.Drawing("10x50", "HOOK_SECTION.dwg", Host.Bar(
+				"LINE 0 -400 0 -100 0", "LINE 0 -100 0 -100 50", "LINE 0 -100 50 -400 50", "LINE 0 -400 50 -400 0",
+				"LINE 0 100 100 100 150", "LINE 0 100 100 300 100", "LINE 0 300 100 300 260", "LINE 0 300 260 0 260",
+				"LINE 0 0 260 0 210", "LINE 0 0 210 250 210", "LINE 0 250 210 250 150", "LINE 0 250 150 100 150"));
+			Assert.Contains("3件の銅帯に寸法を記入しました。", Host.Dimension(path));
+			Assert.Equal(new[] { "160@x317.5", "300@-17.5", "300@-17.5", "300@277.5" }, Host.Rotated(path));
 		}
 
 		[Fact]
