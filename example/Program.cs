@@ -1,7 +1,8 @@
 // The example host: does the CAD host's part for CP_DIM, and nothing more. It opens the drawing
 // files named on its command line as documents (the last one active; with none, one new empty
 // drawing), loads CP_DIM.dll, and runs each command typed on standard input by its
-// [CommandMethod] global name; a command's prompts read their answers from the lines that follow.
+// [CommandMethod] global name, with the active document locked as the host does for a modal
+// command; a command's prompts read their answers from the lines that follow.
 // QSAVE saves the active drawing to its file.
 using System;
 using System.Collections.Generic;
@@ -37,7 +38,8 @@ public static class Program
 			{
 				if (!instances.ContainsKey(command.DeclaringType))
 					instances[command.DeclaringType] = Activator.CreateInstance(command.DeclaringType);
-				command.Invoke(instances[command.DeclaringType], null);
+				using (doc.LockDocument())
+					command.Invoke(instances[command.DeclaringType], null);
 			}
 			else
 				Console.Write("\nUnknown command: " + name);

@@ -29,6 +29,7 @@ namespace Bricscad.ApplicationServices
 		{
 			Database db = new Database(false, true);
 			db.ReadDwgFile(fileName, FileOpenMode.OpenForReadAndAllShare, true, "", true);
+			db.CloseInput(true);
 			return Add(new Document(Path.GetFullPath(fileName), db));
 		}
 		/// <summary>Makes a new empty drawing, named but not saved, the active document.</summary>
@@ -50,11 +51,28 @@ namespace Bricscad.ApplicationServices
 			Name = name;
 			Database = db;
 			Editor = new Editor(db);
+			db.InDocument = true;
 		}
 		/// <summary>The drawing's full path.</summary>
 		public string Name { get; }
 		public Database Database { get; }
 		public Editor Editor { get; }
+		/// <summary>Lets the document's drawing be written until the lock is disposed; locks nest.</summary>
+		public DocumentLock LockDocument()
+		{
+			Database.Locks++;
+			return new DocumentLock(Database);
+		}
+	}
+
+	public class DocumentLock : IDisposable
+	{
+		private readonly Database db;
+		internal DocumentLock(Database db)
+		{
+			this.db = db;
+		}
+		public void Dispose() => db.Locks--;
 	}
 }
 

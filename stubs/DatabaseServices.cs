@@ -83,10 +83,22 @@ namespace Teigha.DatabaseServices
 		public bool IsWriteEnabled { get; private set; }
 		internal DBObject Open(OpenMode mode)
 		{
+			if (mode == OpenMode.ForWrite)
+				CheckLock();
 			IsWriteEnabled = mode == OpenMode.ForWrite;
 			return this;
 		}
-		public void UpgradeOpen() => IsWriteEnabled = true;
+		public void UpgradeOpen()
+		{
+			CheckLock();
+			IsWriteEnabled = true;
+		}
+		/// <summary>As in the host, an object of a document's drawing is written only while the document is locked.</summary>
+		private void CheckLock()
+		{
+			if (!ObjectId.IsNull && Database != null && Database.InDocument && Database.Locks == 0)
+				throw new InvalidOperationException("eLockViolation: the document holding this " + DxfName + " is not locked");
+		}
 		/// <summary>A copy that is in no database.</summary>
 		public object Clone()
 		{
@@ -454,6 +466,11 @@ namespace Teigha.DatabaseServices
 	{
 		internal BlockTableRecord ModelSpace;
 		internal LayerTable Layers;
+		/// <summary>Set when the database is an open document's; Locks counts that document's locks.</summary>
+		internal bool InDocument;
+		internal int Locks;
+		/// <summary>The full path of the file read, which stays open, as in the host, until CloseInput or Dispose.</summary>
+		private string input;
 		private readonly BlockTable blocks;
 		private readonly Dictionary<string, LinetypeTableRecord> linetypes = new Dictionary<string, LinetypeTableRecord>(StringComparer.OrdinalIgnoreCase);
 		public Database(bool buildDefaultDrawing, bool noDocument)
@@ -485,18 +502,21 @@ namespace Teigha.DatabaseServices
 		public System.Drawing.Bitmap ThumbnailBitmap => null;
 		public string Filename { get; private set; } = "";
 		public DwgVersion OriginalFileVersion => DwgVersion.Current;
-		public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password, bool closeInput)
+		public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password, bool partialLoad)
 		{
 			DrawingFile.Read(this, fileName);
 			Filename = fileName;
+			input = System.IO.Path.GetFullPath(fileName);
 		}
+		/// <summary>Closes the file read; the stand-in has already read all of it.</summary>
+		public void CloseInput(bool closeFile) => input = null;
 		public void SaveAs(string fileName, DwgVersion version, bool makeBackup)
 		{
+			if (System.IO.Path.GetFullPath(fileName) == input)
+				throw new System.IO.IOException("eFileSharingViolation: " + fileName + " is still open for reading");
 			DrawingFile.Write(this, fileName);
 			Filename = fileName;
 		}
-		public void Dispose()
-		{
-		}
+		public void Dispose() => input = null;
 	}
 }

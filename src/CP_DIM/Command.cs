@@ -2280,11 +2280,13 @@ namespace CP_DIM
 			if (FindDocument(dwgFileName, ref fDoc))
 			{
 				scaleDimDist(fDoc.Database, ref bScaled);
-				return CU_DIM_BATCH(fDoc.Database);
+				using (fDoc.LockDocument())
+					return CU_DIM_BATCH(fDoc.Database);
 			}
 			using (Database db = new Database(false, true))
 			{
 				db.ReadDwgFile(dwgFileName, FileOpenMode.OpenForReadAndAllShare, true, "", true);
+				db.CloseInput(true);
 				scaleDimDist(db, ref bScaled);
 				return CU_DIM_BATCH(db
 					, true);

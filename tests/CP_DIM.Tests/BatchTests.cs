@@ -14,7 +14,9 @@ namespace CP_DIM.Tests
 			string list = Path.Combine(Path.GetDirectoryName(disk), "list.txt");
 			File.WriteAllLines(list, new[] { open, "  " + disk + " ", disk + ".missing" });
 			string before = File.ReadAllText(open);
-			Assert.Contains("2件の銅帯に寸法を記入しました。", Host.Run("DENKI_CP3D_DIM_BATCH\n" + list + "\n", open));
+			// The listed open drawing is not the active one, which is a third drawing left out of the list.
+			string active = Host.Drawing("10x50", "ACTIVE_SECTION.dwg", Host.Bar());
+			Assert.Contains("2件の銅帯に寸法を記入しました。", Host.Run("DENKI_CP3D_DIM_BATCH\n" + list + "\n", open, active));
 			Assert.Equal(before, File.ReadAllText(open));
 			Assert.Equal(new[] { "100@-17.5", "300@-35" }, Host.Rotated(disk));
 		}
