@@ -72,7 +72,7 @@ namespace Teigha.DatabaseServices
 	{
 	}
 
-	public abstract class DBObject
+	public abstract class DBObject : IDisposable
 	{
 		internal Database Database;
 		/// <summary>The list that holds the object in its database, so an uncommitted add can be undone.</summary>
@@ -98,6 +98,10 @@ namespace Teigha.DatabaseServices
 		{
 			if (!ObjectId.IsNull && Database != null && Database.InDocument && Database.Locks == 0)
 				throw new InvalidOperationException("eLockViolation: the document holding this " + DxfName + " is not locked");
+		}
+		/// <summary>The host frees the object's own memory here; the stand-in holds none.</summary>
+		public void Dispose()
+		{
 		}
 		/// <summary>A copy that is in no database.</summary>
 		public object Clone()

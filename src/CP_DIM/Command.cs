@@ -861,6 +861,10 @@ namespace CP_DIM
 			{
 				return;
 			}
+			finally
+			{
+				polyLine.Dispose();
+			}
 			foreach (Entity ent in objSub)
 			{
 				if (ent is Line)
@@ -873,6 +877,7 @@ namespace CP_DIM
 					Arc arc = ent as Arc;
 					getArc(arc, lstSegs);
 				}
+				ent.Dispose();
 			}
 		}
 		private void getHoleLeader(MLeader ml, List<_holeLeader> lstLeaders)
